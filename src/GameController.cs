@@ -165,7 +165,6 @@ public class GameController : MonoBehaviour
     
     private IEnumerator StartGame()
     {
-        TimerController.Instance.SetTime(TimeToFinish);
         yield return new WaitForSeconds(0.5f);
         TimerController.Instance.Run();
     }
@@ -788,7 +787,7 @@ public class GameController : MonoBehaviour
         {
             for (int j = 1; j <= Col; ++j)
             {
-                if (matrix[i, j] != null) 
+                if (matrix[i, j] != null && matrix[i, j].GetComponent<BoxController>().Id >= 0) 
                 {
                     BoxController cont = matrix[i, j].GetComponent<BoxController>();
                     lsEntities.Add(string.Format("{0},{1},{2}", i, j, cont.Id));
@@ -820,7 +819,7 @@ public class GameController : MonoBehaviour
             {
                 for (int j = 1; j <= Col; ++j)
                 {
-                    if (matrix[i, j] != null) 
+                    if (matrix[i, j] != null && matrix[i, j].GetComponent<BoxController>().Id >= 0) 
                     {
                         Object.Destroy(matrix[i, j]);
                         matrix[i, j] = null;
@@ -837,10 +836,12 @@ public class GameController : MonoBehaviour
 
                 UpdateItemPos(i, j, obj);
             }
+            remain = entities.Length / 2;
 
             saveString = PlayerPrefs.GetString("SAVE_L" + Application.loadedLevelName + "_SCORE", string.Empty);
             entities = saveString.Split('$');
             score = int.Parse(entities[0]);
+            UpdateScore();
             myBonus = int.Parse(entities[1]);
             TimerController.Instance.SetRemainTime(float.Parse(entities[2]));
 
