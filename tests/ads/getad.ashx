@@ -1,0 +1,3 @@
+A single image
+../../stubs/ads/ad1.png
+https://apps.example.com/single
