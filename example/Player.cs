@@ -49,10 +49,10 @@ public static class Player
         }
     }
 
-    /// <summary>Registers the build list and the game's levels, and loads MainMenu. The ad server's address, when given, is MyAd's baseUrl.</summary>
+    /// <summary>Registers the build list and the game's levels, and loads MainMenu. MyAd's baseUrl is the ad server's address, this machine's by default.</summary>
     public static void Boot(string adServerUrl)
     {
-        adServer = adServerUrl;
+        adServer = adServerUrl ?? "http://127.0.0.1:8000/ads/";
         Engine.scenes = new[] { "MainMenu", "LevelSelect", "CandyLevel1", "CandyLevel2" };
         MadLevelManager.MadLevel.levels = new[] { "CandyLevel1", "CandyLevel2" };
         Engine.build = Build;
@@ -210,10 +210,7 @@ public static class Player
             social.twitterID = "tilematch";
             GameObject ad = Make("MyAd", null, typeof(RectTransform), typeof(Image), typeof(MyAd));
             Make("AdCaption", ad, typeof(RectTransform), typeof(Text));
-            if (adServer != null)
-            {
-                ad.GetComponent<MyAd>().baseUrl = adServer;
-            }
+            ad.GetComponent<MyAd>().baseUrl = adServer;
         }
         else if (scene.StartsWith("CandyLevel"))
         {
