@@ -102,15 +102,16 @@ public static class Player
         return go.GetComponent<BoxController>() != null;
     }
 
-    static IEnumerable<BoxController> Tiles()
+    /// <summary>The tile at that row and column, if any.</summary>
+    public static BoxController Tile(int row, int col)
     {
-        return Engine.All().Select(go => go.GetComponent<BoxController>()).Where(tile => tile != null);
+        return Engine.All().Select(go => go.GetComponent<BoxController>()).FirstOrDefault(tile => tile != null && tile.Row == row && tile.Col == col);
     }
 
     /// <summary>Taps the tile at that row and column.</summary>
     static void Click(int row, int col)
     {
-        BoxController tile = Tiles().FirstOrDefault(t => t.Row == row && t.Col == col);
+        BoxController tile = Tile(row, col);
         if (tile == null)
         {
             Console.WriteLine("no tile at " + row + " " + col);
@@ -146,7 +147,7 @@ public static class Player
         {
             Console.WriteLine(string.Concat(Enumerable.Range(1, game.Col).Select(col =>
             {
-                BoxController tile = Tiles().FirstOrDefault(t => t.Row == row && t.Col == col);
+                BoxController tile = Tile(row, col);
                 string cell = tile == null ? "." : tile.Id < 0 ? "#" : tile.Id.ToString();
                 return (cell + (tile != null && tile.GetComponent<SpriteRenderer>().color.b < 1 ? "*" : " ")).PadLeft(4);
             })));

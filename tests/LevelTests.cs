@@ -16,7 +16,7 @@ public class LevelTests
         Assert.All(string.Concat(board).Where(char.IsDigit).GroupBy(kind => kind), kind => Assert.Equal(0, kind.Count() % 2));
         Assert.Equal(44, string.Concat(board).Count(char.IsDigit));
         play.Do("click 3 4");
-        Assert.Equal(1f, Play.Tile(3, 4).GetComponent<SpriteRenderer>().color.b);
+        Assert.Equal(1f, Player.Tile(3, 4).GetComponent<SpriteRenderer>().color.b);
         Assert.Equal("2", Play.Text("LevelText"));
         Assert.Equal("0", Play.Text("ScoreText"));
         Assert.Equal("3", Play.Text("HelpCount"));
@@ -33,12 +33,12 @@ public class LevelTests
     {
         Play play = Play.Level("CandyLevel1", 60, "0.0", "12", "12");
         play.Do("click 1 1");
-        Assert.Equal(0.5f, Play.Tile(1, 1).GetComponent<SpriteRenderer>().color.b);
+        Assert.Equal(0.5f, Player.Tile(1, 1).GetComponent<SpriteRenderer>().color.b);
         play.Do("click 1 1");
-        Assert.Equal(1f, Play.Tile(1, 1).GetComponent<SpriteRenderer>().color.b);
+        Assert.Equal(1f, Player.Tile(1, 1).GetComponent<SpriteRenderer>().color.b);
         play.Do("click 1 1");
         play.Do("click 2 1");
-        Assert.Equal(1f, Play.Tile(1, 1).GetComponent<SpriteRenderer>().color.b);
+        Assert.Equal(1f, Player.Tile(1, 1).GetComponent<SpriteRenderer>().color.b);
         Assert.Equal("error", Play.Game.GetComponent<AudioSource>().clip.name);
         play.Do("click 1 1");
         play.Do("click 1 3");
@@ -88,7 +88,7 @@ public class LevelTests
         Assert.Equal(new[] { "..xx.xx.", "..xx.xx." }, board.Skip(2).Take(2).Select(row => Regex.Replace(row, "[0-9]", "x")));
         Assert.Equal("11223344", string.Concat(string.Concat(board).Where(char.IsDigit).OrderBy(kind => kind)));
         play.Do("press ButtonShowHintClick");
-        Assert.Equal(2, Engine.All().Count(go => go.GetComponent<BoxController>() != null && go.GetComponent<SpriteRenderer>().color.b < 1));
+        Assert.Equal(2, Play.Tinted().Length);
     }
 
     [Fact]
@@ -97,7 +97,7 @@ public class LevelTests
         Play play = new Play("CandyLevel1");
         play.Do("wait 0");
         play.Do("press ButtonShowHintClick");
-        BoxController[] flashing = Engine.All().Select(go => go.GetComponent<BoxController>()).Where(t => t != null && t.GetComponent<SpriteRenderer>().color.b < 1).ToArray();
+        BoxController[] flashing = Play.Tinted();
         Assert.Equal(2, flashing.Length);
         Assert.Equal(flashing[0].Id, flashing[1].Id);
         Assert.Equal("2", Play.Text("HelpCount"));

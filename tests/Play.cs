@@ -69,9 +69,10 @@ public class Play
 
     public static AudioSource Music { get { return Game.GetComponents<AudioSource>()[1]; } }
 
-    public static BoxController Tile(int row, int col)
+    /// <summary>The tiles tinted, as a selection or a hint tints them.</summary>
+    public static BoxController[] Tinted()
     {
-        return Engine.All().Select(go => go.GetComponent<BoxController>()).FirstOrDefault(t => t != null && t.Row == row && t.Col == col);
+        return Engine.All().Select(go => go.GetComponent<BoxController>()).Where(tile => tile != null && tile.GetComponent<SpriteRenderer>().color.b < 1).ToArray();
     }
 
     /// <summary>The board as rows of kinds, # a rock, . empty.</summary>
@@ -79,7 +80,7 @@ public class Play
     {
         return Enumerable.Range(1, Game.Row).Select(r => string.Concat(Enumerable.Range(1, Game.Col).Select(c =>
         {
-            BoxController tile = Tile(r, c);
+            BoxController tile = Player.Tile(r, c);
             return tile == null ? '.' : tile.Id < 0 ? '#' : (char)('0' + tile.Id);
         }))).ToArray();
     }

@@ -29,7 +29,7 @@ namespace UnityEngine
             return roots.ToArray().SelectMany(Walk);
         }
 
-        static IEnumerable<GameObject> Walk(Transform transform)
+        internal static IEnumerable<GameObject> Walk(Transform transform)
         {
             if (!transform.gameObject.activeSelf)
             {

@@ -88,14 +88,6 @@ namespace UnityEngine
             Engine.Wake(this);
         }
 
-        public T AddComponent<T>() where T : Component
-        {
-            T component = (T)Activator.CreateInstance(typeof(T), true);
-            Add(component);
-            Engine.Wake(this);
-            return component;
-        }
-
         public T GetComponent<T>()
         {
             return components.OfType<T>().FirstOrDefault();
@@ -108,15 +100,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>()
         {
-            T found = GetComponent<T>();
-            foreach (Transform child in transform.children)
-            {
-                if (found == null && child.gameObject.activeSelf)
-                {
-                    found = child.gameObject.GetComponentInChildren<T>();
-                }
-            }
-            return found;
+            return Engine.Walk(transform).Select(go => go.GetComponent<T>()).FirstOrDefault(found => found != null);
         }
 
         /// <summary>Calls the method of that name on each script of this object, as Unity's messages do.</summary>
