@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -40,17 +41,7 @@ namespace UnityEngine
     {
         public static Camera main
         {
-            get
-            {
-                foreach (GameObject go in Engine.All())
-                {
-                    if (go.GetComponent<Camera>() != null)
-                    {
-                        return go.GetComponent<Camera>();
-                    }
-                }
-                return null;
-            }
+            get { return Engine.All().Select(go => go.GetComponent<Camera>()).FirstOrDefault(camera => camera != null); }
         }
 
         /// <summary>A plain mapping: screen and world points are the same.</summary>
