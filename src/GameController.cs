@@ -905,7 +905,7 @@ public class GameController : MonoBehaviour
             MadLevelManager.MadLevelProfile.Save();
 
             PlayerPrefs.SetString("CURRENT_LEVEL", MadLevelManager.MadLevel.GetNextLevelName(MadLevelManager.MadLevel.Type.Level));
-            PlayerPrefs.SetInt("MAX_STAR_" + Application.loadedLevel, nRemainStar);
+            PlayerPrefs.SetInt("MAX_STAR_" + Application.loadedLevel, Mathf.Max(nRemainStar, PlayerPrefs.GetInt("MAX_STAR_" + Application.loadedLevel, 0)));
 
             topBarAnimator.SetTrigger("Collapse");
 
@@ -1132,7 +1132,7 @@ public class GameController : MonoBehaviour
 
     private IEnumerator ShowHint(int r1, int c1, int r2, int c2)
     {
-        if (hintCount <= 1000)
+        if (hintCount <= 1000 && matrix[r1, c1] != null && matrix[r2, c2] != null)
         {
             float v = 1f;
             if ((hintCount % 2) == 0)
@@ -1155,6 +1155,8 @@ public class GameController : MonoBehaviour
             yield return ShowHint(r1, c1, r2, c2);
         }
 
+        if (matrix[r1, c1] == null || matrix[r2, c2] == null)
+            yield break;
         SpriteRenderer render =  matrix[r1, c1].GetComponent<SpriteRenderer>();
         if (render != null)
         {
@@ -1462,7 +1464,7 @@ public class GameController : MonoBehaviour
 
         for (int i = 0; i < NumberItem; ++i)
         {
-            int ind = Random.Range(0, lsIndex.Count - 1);
+            int ind = Random.Range(0, lsIndex.Count);
             lsObjects.Add(sprites[lsIndex[ind]]);
             lsIndex.RemoveAt(ind);
         }
@@ -1471,12 +1473,12 @@ public class GameController : MonoBehaviour
         Vector3 size = lsObjects[0].GetComponent<Renderer>().bounds.size;
 		while (points.Count > 0)
 		{
-			int index = Random.Range(0, points.Count - 1);
+			int index = Random.Range(0, points.Count);
 			int[] item = points[index];
 			points.RemoveAt(index);
             UpdateItemPos(item[0], item[1], GameObject.Instantiate(lsObjects[spriteIndex]));
 			
-            index = Random.Range(0, points.Count - 1);
+            index = Random.Range(0, points.Count);
 			item = points[index];
 			points.RemoveAt(index);
             UpdateItemPos(item[0], item[1], GameObject.Instantiate(lsObjects[spriteIndex]));

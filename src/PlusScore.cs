@@ -41,7 +41,7 @@ public class PlusScore : MonoBehaviour {
         // the object deactivated, which stops further Updates.
         if (t < timeCount)
         {
-            transform.GetComponent<RectTransform>().position = Vector2.Lerp(StartPosition, Dest, t / timeCount);
+            transform.GetComponent<RectTransform>().position = Vector3.Lerp(StartPosition, Dest, t / timeCount);
         }
         else
         {

@@ -101,6 +101,9 @@ public class LevelTests
         Assert.Equal(2, flashing.Length);
         Assert.Equal(flashing[0].Id, flashing[1].Id);
         Assert.Equal("2", Play.Text("HelpCount"));
+        play.Match(flashing[0].Row, flashing[0].Col, flashing[1].Row, flashing[1].Col);
+        play.Do("wait 0.5");
+        Assert.DoesNotContain("Exception", play.Output);
         play.Do("press ButtonShowHintClick");
         play.Do("press ButtonShowHintClick");
         play.Do("press ButtonShowHintClick");

@@ -11,12 +11,6 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-        {
-            t = t < 0 ? 0 : t > 1 ? 1 : t;
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y); }
     }
 
@@ -29,6 +23,12 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
             this.z = z;
+        }
+
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
+        {
+            t = t < 0 ? 0 : t > 1 ? 1 : t;
+            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -70,6 +70,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static float Abs(float f) { return System.Math.Abs(f); }
+        public static int Max(int a, int b) { return System.Math.Max(a, b); }
         public static float Ceil(float f) { return (float)System.Math.Ceiling(f); }
         public static float Round(float f) { return (float)System.Math.Round(f); }
     }
