@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 public class GameController : MonoBehaviour
 {
-    private bool isWating = false;
+    private bool isWaiting = false;
     private int currentHelpCount = 0;
     public int Level = 1;
     public int HelpCount = 3;
@@ -271,13 +271,13 @@ public class GameController : MonoBehaviour
             points.Add(new int[]{r, c});
             
             GameObject clickedObject = matrix[r,c];
-            GameObject orginsObject = matrix[currentItem[0], currentItem[1]];
+            GameObject originObject = matrix[currentItem[0], currentItem[1]];
             matrix[r, c] = null;
             matrix[currentItem[0], currentItem[1]] = null;
 			if (cont.Id == currentItem[2] && CheckConnect(currentItem[0], currentItem[1], r, c, 2, points))
 			{
                 matrix[r, c] = clickedObject;
-                matrix[currentItem[0], currentItem[1]] = orginsObject;
+                matrix[currentItem[0], currentItem[1]] = originObject;
                 
                 points.Add(currentItem);
                 
@@ -332,16 +332,16 @@ public class GameController : MonoBehaviour
                 audioPlayer.clip = SoundEffects[2];
                 audioPlayer.Play();
 
-                if (orginsObject != null)
+                if (originObject != null)
                 {
-                    SpriteRenderer render = orginsObject.GetComponent<SpriteRenderer>();
+                    SpriteRenderer render = originObject.GetComponent<SpriteRenderer>();
                     if (render != null)
                     {
                         render.color = new Color(1f, 1f, 1f);
                     }
                 }
                 
-                matrix[currentItem[0], currentItem[1]] = orginsObject;
+                matrix[currentItem[0], currentItem[1]] = originObject;
                 matrix[r, c] = clickedObject;
 
                 currentItem = null;
@@ -355,7 +355,7 @@ public class GameController : MonoBehaviour
 
     private void StartPlus(int multiple) 
     {
-        isWating = true;
+        isWaiting = true;
         GameObject nextPlus = GameObject.Instantiate(plusScore.gameObject);
 
         nextPlus.transform.parent = GameObject.Find("GuiRoot").transform;
@@ -381,7 +381,7 @@ public class GameController : MonoBehaviour
             audioPlayer.Play();
         }
 
-        isWating = false;
+        isWaiting = false;
     }
 
 	private void ShowConnected (List<int[]> lsPoint)
@@ -447,7 +447,7 @@ public class GameController : MonoBehaviour
         effects[1].SetActive(true);
         StartCoroutine(HideEffect());
 
-        while (isWating && remain == 0)
+        while (isWaiting && remain == 0)
         {
             yield return new WaitForSeconds(0.5f);
         }
@@ -465,15 +465,15 @@ public class GameController : MonoBehaviour
         isHiding = false;
 	}
 
-    private bool MoveHorizontal(int r1, int c1, int r2, int c2, int[] orgins)
+    private bool MoveHorizontal(int r1, int c1, int r2, int c2, int[] origins)
     {
-        int orgin = 0;
-        foreach (int item in orgins)
+        int origin = 0;
+        foreach (int item in origins)
         {
-            orgin += item;
+            origin += item;
         }
 
-        orgin /= orgins.Length;
+        origin /= origins.Length;
 
         bool isMoved = false;
         Vector3 size = sprites[0].GetComponent<Renderer>().bounds.size;
@@ -483,7 +483,7 @@ public class GameController : MonoBehaviour
 
             int startIndex = 1;
             int endIndex = r1;
-            int dValue = r1 > orgin ? 1 : -1;
+            int dValue = r1 > origin ? 1 : -1;
 
             if (dValue > 0)
             {
@@ -491,21 +491,21 @@ public class GameController : MonoBehaviour
                 endIndex = Row;
             }
 
-            if (orgins.Length > 1)
+            if (origins.Length > 1)
             {
-                foreach (int item in orgins)
+                foreach (int item in origins)
                 {
-                    if (item <= r1 && r1 <= orgin) 
+                    if (item <= r1 && r1 <= origin) 
                     {
                         startIndex = item;
-                        endIndex = orgin;
+                        endIndex = origin;
                         dValue = 1;
 
                         break;
                     }
-                    if (item >= r1 && r1 > orgin)
+                    if (item >= r1 && r1 > origin)
                     {
-                        startIndex = orgin + 1;
+                        startIndex = origin + 1;
                         endIndex = Row;
                         dValue = -1;
 
@@ -533,7 +533,7 @@ public class GameController : MonoBehaviour
             
             startIndex = 1;
             endIndex = r2;
-            dValue = r2 > orgin ? 1 : -1;
+            dValue = r2 > origin ? 1 : -1;
 
             if (dValue > 0)
             {
@@ -541,21 +541,21 @@ public class GameController : MonoBehaviour
                 endIndex = Row;
             }
 
-            if (orgins.Length > 1)
+            if (origins.Length > 1)
             {
-                foreach (int item in orgins)
+                foreach (int item in origins)
                 {
-                    if (item <= r2 && r2 <= orgin) 
+                    if (item <= r2 && r2 <= origin) 
                     {
                         startIndex = item;
-                        endIndex = orgin;
+                        endIndex = origin;
                         dValue = 1;
 
                         break;
                     }
-                    if (item >= r2 && r2 > orgin)
+                    if (item >= r2 && r2 > origin)
                     {
-                        startIndex = orgin + 1;
+                        startIndex = origin + 1;
                         endIndex = Row;
                         dValue = -1;
 
@@ -590,17 +590,17 @@ public class GameController : MonoBehaviour
         return isMoved;
     }
 
-    private bool MoveVertical(int r1, int c1, int r2, int c2, int[] orgins)
+    private bool MoveVertical(int r1, int c1, int r2, int c2, int[] origins)
     {
         bool isMoved = false;
         Vector3 size = sprites[0].GetComponent<Renderer>().bounds.size;   
-       int orgin = 0;
-        foreach (int item in orgins)
+       int origin = 0;
+        foreach (int item in origins)
         {
-            orgin += item;
+            origin += item;
         }
 
-        orgin /= orgins.Length;
+        origin /= origins.Length;
 
         while (true)
         {
@@ -608,7 +608,7 @@ public class GameController : MonoBehaviour
                         
             int startIndex = 1;
             int endIndex = c1;
-            int dValue = orgin > c1 ? -1 : 1;
+            int dValue = origin > c1 ? -1 : 1;
 
             if (dValue > 0)
             {
@@ -616,22 +616,22 @@ public class GameController : MonoBehaviour
                 endIndex = Col;
             }
 
-            if (orgins.Length > 1)
+            if (origins.Length > 1)
             {
-                foreach (int item in orgins)
+                foreach (int item in origins)
                 {
-                    if (item >= c1 && c1 > orgin)
+                    if (item >= c1 && c1 > origin)
                     {
-                        startIndex = orgin + 1;
+                        startIndex = origin + 1;
                         endIndex = Col;
                         dValue = -1;
 
                         break;
                     }
-                    if (item <= c1 && c1 <= orgin) 
+                    if (item <= c1 && c1 <= origin) 
                     {
                         startIndex = item;
-                        endIndex = orgin;
+                        endIndex = origin;
                         dValue = 1;
 
                         break;
@@ -658,7 +658,7 @@ public class GameController : MonoBehaviour
 
             startIndex = 1;
             endIndex = c2;
-            dValue = orgin > c2 ? -1 : 1;
+            dValue = origin > c2 ? -1 : 1;
 
             if (dValue > 0)
             {
@@ -666,22 +666,22 @@ public class GameController : MonoBehaviour
                 endIndex = Col;
             }
 
-            if (orgins.Length > 1)
+            if (origins.Length > 1)
             {
-                foreach (int item in orgins)
+                foreach (int item in origins)
                 {
-                    if (item >= c2 && c2 > orgin)
+                    if (item >= c2 && c2 > origin)
                     {
-                        startIndex = orgin + 1;
+                        startIndex = origin + 1;
                         endIndex = Col;
                         dValue = -1;
 
                         break;
                     }
-                    if (item <= c2 && c2 <= orgin)
+                    if (item <= c2 && c2 <= origin)
                     {
                         startIndex = item;
-                        endIndex = orgin;
+                        endIndex = origin;
                         dValue = 1;
 
                         break;
