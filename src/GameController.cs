@@ -31,7 +31,7 @@ public class GameController : MonoBehaviour
     public float timeToBonus20 = 20f;
     private int remain = 0;
     private int score = 0;
-    private int myBonus = 0;
+    private int timeBonus = 0;
 
     private List<GameObject> lines = new List<GameObject>();
     private List<int[]> ListRock = new List<int[]>();
@@ -71,8 +71,8 @@ public class GameController : MonoBehaviour
         bool musicEnable = PlayerPrefs.GetInt("MUSIC", 1) == 1 ? true : false;
         musicPlayer.mute = !musicEnable;
 
-        musicEnable = PlayerPrefs.GetInt("SOUND", 1) == 1 ? true : false;
-        audioPlayer.mute = !musicEnable;
+        bool soundEnable = PlayerPrefs.GetInt("SOUND", 1) == 1 ? true : false;
+        audioPlayer.mute = !soundEnable;
     }
 
     private void LoadMenuBarObject()
@@ -96,9 +96,9 @@ public class GameController : MonoBehaviour
         losePanel.SetActive(false);
         finishPanel.SetActive(false);
         
-        GameObject lsObject = GameObject.Find("Level").transform.GetChild(0).gameObject;
+        GameObject levelLabel = GameObject.Find("Level").transform.GetChild(0).gameObject;
 
-        lsObject.GetComponent<Text>().text = Level.ToString();
+        levelLabel.GetComponent<Text>().text = Level.ToString();
     }
 
     private void LoadSprites()
@@ -198,9 +198,9 @@ public class GameController : MonoBehaviour
         }
     }
 
-    public void ToogleMute(bool isSoundEffect)
+    public void ToogleMute(bool isMusic)
     {
-        if (isSoundEffect)
+        if (isMusic)
         {
             bool enableMusic = PlayerPrefs.GetInt("MUSIC", 1) == 1 ? true : false;
             enableMusic = !enableMusic;
@@ -211,12 +211,12 @@ public class GameController : MonoBehaviour
         }
         else
         {
-            bool enableMusic = PlayerPrefs.GetInt("SOUND", 1) == 1 ? true : false;
-            enableMusic = !enableMusic;
+            bool enableSound = PlayerPrefs.GetInt("SOUND", 1) == 1 ? true : false;
+            enableSound = !enableSound;
 
-            PlayerPrefs.SetInt("SOUND", enableMusic ? 1 : 0);
-            audioPlayer.mute = !enableMusic;
-            pnlSetting.transform.GetChild(1).transform.GetChild(0).gameObject.SetActive(!enableMusic);
+            PlayerPrefs.SetInt("SOUND", enableSound ? 1 : 0);
+            audioPlayer.mute = !enableSound;
+            pnlSetting.transform.GetChild(1).transform.GetChild(0).gameObject.SetActive(!enableSound);
         }
     }
 
@@ -842,7 +842,7 @@ public class GameController : MonoBehaviour
             entities = saveString.Split('$');
             score = int.Parse(entities[0]);
             UpdateScore();
-            myBonus = int.Parse(entities[1]);
+            timeBonus = int.Parse(entities[1]);
             TimerController.Instance.SetRemainTime(float.Parse(entities[2]));
 
             ClearSave();
@@ -870,12 +870,12 @@ public class GameController : MonoBehaviour
             TimerController.Instance.Stop();
             
             float percent = TimerController.Instance.GetPercent();
-            myBonus = (int)Mathf.Round(Bonus*percent);
-            score += myBonus;
+            timeBonus = (int)Mathf.Round(Bonus*percent);
+            score += timeBonus;
             UpdateScore();
 
             finishPanel.SetActive(true);
-            int nRemainStar = 1;
+            int starCount = 1;
             string currentLevelName = MadLevelManager.MadLevel.currentLevelName;
 
             if (100 * percent < TwoStar)
@@ -889,7 +889,7 @@ public class GameController : MonoBehaviour
                 MadLevelManager.MadLevelProfile.SetLevelBoolean(currentLevelName, "star_1", true);
                 MadLevelManager.MadLevelProfile.SetLevelBoolean(currentLevelName, "star_2", true);
 
-                nRemainStar = 2;
+                starCount = 2;
             }
             else
             {
@@ -898,14 +898,14 @@ public class GameController : MonoBehaviour
                 MadLevelManager.MadLevelProfile.SetLevelBoolean(currentLevelName, "star_2", true);
                 MadLevelManager.MadLevelProfile.SetLevelBoolean(currentLevelName, "star_3", true);
                 
-                nRemainStar = 3;
+                starCount = 3;
             }
 
             MadLevelManager.MadLevelProfile.SetCompleted(currentLevelName, true);
             MadLevelManager.MadLevelProfile.Save();
 
             PlayerPrefs.SetString("CURRENT_LEVEL", MadLevelManager.MadLevel.GetNextLevelName(MadLevelManager.MadLevel.Type.Level));
-            PlayerPrefs.SetInt("MAX_STAR_" + Application.loadedLevel, Mathf.Max(nRemainStar, PlayerPrefs.GetInt("MAX_STAR_" + Application.loadedLevel, 0)));
+            PlayerPrefs.SetInt("MAX_STAR_" + Application.loadedLevel, Mathf.Max(starCount, PlayerPrefs.GetInt("MAX_STAR_" + Application.loadedLevel, 0)));
 
             topBarAnimator.SetTrigger("Collapse");
 
@@ -914,8 +914,8 @@ public class GameController : MonoBehaviour
             musicPlayer.Stop ();
 
             
-            GameObject.Find("ScoreLabel").GetComponent<Text>().text = (score - myBonus).ToString();
-            GameObject.Find("BonusLabel").GetComponent<Text>().text = myBonus.ToString();
+            GameObject.Find("ScoreLabel").GetComponent<Text>().text = (score - timeBonus).ToString();
+            GameObject.Find("BonusLabel").GetComponent<Text>().text = timeBonus.ToString();
             GameObject.Find("TotalLabel").GetComponent<Text>().text = score.ToString();
             int maxScore = PlayerPrefs.GetInt("MAX_SCORE_" + Application.loadedLevel, 0);
             if (maxScore < score)
@@ -1406,7 +1406,7 @@ public class GameController : MonoBehaviour
     private void ResetGame ()
     {
         score = 0;
-        myBonus = 0;
+        timeBonus = 0;
         UpdateScore();
 
 

@@ -3,10 +3,7 @@ using UnityEngine.UI;
 
 public class TimerController : MonoBehaviour {
 
-    /// <summary>
-    /// RemainTime holds elapsed time; the time actually left is TotalTime minus RemainTime.
-    /// </summary>
-    float RemainTime;
+    float ElapsedTime;
     float StartTime;
 
     private bool isRunning = true;
@@ -33,25 +30,25 @@ public class TimerController : MonoBehaviour {
 
     public void SetTime(float time)
     {
-        RemainTime = 0;
+        ElapsedTime = 0;
         TotalTime = time;
     }
     public float GetRemainTime()
     {
-        if (RemainTime >= TotalTime)
+        if (ElapsedTime >= TotalTime)
             return 0;
-        return TotalTime - RemainTime;
+        return TotalTime - ElapsedTime;
     }
     public void SetRemainTime(float timeremain)
     {
-        RemainTime = TotalTime - timeremain;
+        ElapsedTime = TotalTime - timeremain;
     }
     public float GetPercent()
     {
-        if (RemainTime >= TotalTime)
+        if (ElapsedTime >= TotalTime)
             return 0;
         // With TotalTime 200 and 50 s elapsed, this gives 0.75.
-        return (TotalTime - RemainTime) / TotalTime;
+        return (TotalTime - ElapsedTime) / TotalTime;
     }
     float TotalTime = 200;
 
@@ -76,14 +73,14 @@ public class TimerController : MonoBehaviour {
         if (IsRunning == false)
             return;
 
-        if (RemainTime < TotalTime)
+        if (ElapsedTime < TotalTime)
         {
             Transform bar = gameObject.transform.GetChild(0);
             // Adds the time since the last frame, then resets StartTime. Run and Stop also reset
             // it, so paused time is not counted.
-            RemainTime += Time.timeSinceLevelLoad - StartTime;
+            ElapsedTime += Time.timeSinceLevelLoad - StartTime;
 
-            float remainTime = TotalTime - RemainTime;
+            float remainTime = TotalTime - ElapsedTime;
 
             StartTime = Time.timeSinceLevelLoad;
 
