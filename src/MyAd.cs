@@ -7,14 +7,14 @@ using UnityEngine.UI;
 public class MyAd : MonoBehaviour
 {
     WWW www = null;
-    WWW www1 = null;
+    WWW imageWww = null;
     public string appId = "1";
 
     public string baseUrl = "https://ads.sampleads.example/ads/";
     string Url=string.Empty;
-    List<Sprite> list = new List<Sprite>();
+    List<Sprite> sprites = new List<Sprite>();
     string urlRef = string.Empty;
-    int icount = 0;
+    int frameCount = 0;
     int index = 0;
     void Start()
     {
@@ -36,7 +36,7 @@ public class MyAd : MonoBehaviour
         string result = www.text;
 
         // Carriage returns are stripped so CRLF and LF responses split into the same lines.
-        string[] ads = result.Replace("\r", string.Empty).Split("\n"[0]);
+        string[] ads = result.Replace("\r", string.Empty).Split('\n');
          
         // Expects a caption line, at least one image path, and a final line starting with https;
         // any other response deactivates the banner.
@@ -46,21 +46,21 @@ public class MyAd : MonoBehaviour
             for (int i = 1; i < ads.Length - 1; i++)
             {
                 // Image paths in the response are relative to baseUrl.
-                www1 = new WWW(baseUrl + ads[i]);
-                while (!www1.isDone)
+                imageWww = new WWW(baseUrl + ads[i]);
+                while (!imageWww.isDone)
                 {
-                    yield return www1;
+                    yield return imageWww;
                 }
 
-                Sprite s = Sprite.Create(www1.texture, new Rect(0.0f, 0.0f, www1.texture.width, www1.texture.height), new Vector2(0.5f, 0.5f));
-                list.Add(s);
+                Sprite s = Sprite.Create(imageWww.texture, new Rect(0.0f, 0.0f, imageWww.texture.width, imageWww.texture.height), new Vector2(0.5f, 0.5f));
+                sprites.Add(s);
 
             }
             urlRef = ads[ads.Length - 1];
             // A single image is set once here; with several images, Update rotates them.
-            if (list.Count == 1)
+            if (sprites.Count == 1)
             {
-                GetComponent<Image>().sprite = list[0];
+                GetComponent<Image>().sprite = sprites[0];
             }
             GetComponent<Image>().enabled = true;
             GetComponent<Image>().color = new Color(1, 1, 1, 1);
@@ -75,7 +75,7 @@ public class MyAd : MonoBehaviour
     public void OnClick()
     {
         // Opens the link only after at least one image has loaded.
-        if(list.Count>0)
+        if(sprites.Count>0)
             Application.OpenURL(urlRef);
     }
 
@@ -86,16 +86,16 @@ public class MyAd : MonoBehaviour
     /// </summary>
     void Update()
     {
-        if (list.Count>0)
+        if (sprites.Count>0)
         {
-            if (icount == 0)
+            if (frameCount == 0)
             {
 
-                if (list.Count > 1)
+                if (sprites.Count > 1)
                 {
-                    GetComponent<Image>().sprite = list[index];
+                    GetComponent<Image>().sprite = sprites[index];
                     index++;
-                    if (index == list.Count)
+                    if (index == sprites.Count)
                         index = 0;
                     
                 }
@@ -114,19 +114,19 @@ public class MyAd : MonoBehaviour
                 }
                 
             }
-            icount ++;
-            if (list.Count > 1)
+            frameCount ++;
+            if (sprites.Count > 1)
             {
-                if (icount == 100)
+                if (frameCount == 100)
                 {
-                    icount = 0;
+                    frameCount = 0;
                 }
             }
             else
             {
-                if (icount == 50)
+                if (frameCount == 50)
                 {
-                    icount = 0;
+                    frameCount = 0;
                 }
             }
         }
