@@ -51,7 +51,6 @@ public class GameController : MonoBehaviour
     private GameObject brick;
     private int[] currentItem = null;
     private bool isHiding = false;
-    private bool isShowPopup = false;
     private int hintCount = 0;
     public static GameController Instance
     {
@@ -68,10 +67,10 @@ public class GameController : MonoBehaviour
         audioPlayer = GetComponents<AudioSource>()[0];
         musicPlayer = GetComponents<AudioSource>()[1];
 
-        bool musicEnable = PlayerPrefs.GetInt("MUSIC", 1) == 1 ? true : false;
+        bool musicEnable = PlayerPrefs.GetInt("MUSIC", 1) == 1;
         musicPlayer.mute = !musicEnable;
 
-        bool soundEnable = PlayerPrefs.GetInt("SOUND", 1) == 1 ? true : false;
+        bool soundEnable = PlayerPrefs.GetInt("SOUND", 1) == 1;
         audioPlayer.mute = !soundEnable;
     }
 
@@ -202,7 +201,7 @@ public class GameController : MonoBehaviour
     {
         if (isMusic)
         {
-            bool enableMusic = PlayerPrefs.GetInt("MUSIC", 1) == 1 ? true : false;
+            bool enableMusic = PlayerPrefs.GetInt("MUSIC", 1) == 1;
             enableMusic = !enableMusic;
 
             musicPlayer.mute = !enableMusic;
@@ -211,7 +210,7 @@ public class GameController : MonoBehaviour
         }
         else
         {
-            bool enableSound = PlayerPrefs.GetInt("SOUND", 1) == 1 ? true : false;
+            bool enableSound = PlayerPrefs.GetInt("SOUND", 1) == 1;
             enableSound = !enableSound;
 
             PlayerPrefs.SetInt("SOUND", enableSound ? 1 : 0);
@@ -255,7 +254,6 @@ public class GameController : MonoBehaviour
 
 		if (currentItem == null)
 		{
-			cont = matrix[r,c].GetComponent<BoxController>();
             currentItem = new int[]{r, c, cont.Id}; 
             
             SpriteRenderer render = matrix[r,c].GetComponent<SpriteRenderer>();
@@ -266,7 +264,6 @@ public class GameController : MonoBehaviour
 		}
 		else 
 		{	
-			cont = matrix[r,c].GetComponent<BoxController>();
             List<int[]> points = new List<int[]>();
             points.Add(new int[]{r, c});
             
@@ -398,7 +395,7 @@ public class GameController : MonoBehaviour
 
 			if (lsPoint[i - 1][0] == lsPoint[i][0])
 			{
-				GameObject line = (GameObject.Instantiate(vline) as GameObject);
+				GameObject line = GameObject.Instantiate(vline);
                 line.transform.localScale = 
                     new Vector3(0.505f * Mathf.Abs(v2.y - v1.y) / line.GetComponent<Renderer>().bounds.size.y, 
                                 line.transform.localScale.y);
@@ -409,7 +406,7 @@ public class GameController : MonoBehaviour
 			}
 			else 
 			{
-				GameObject line = (GameObject.Instantiate(hline) as GameObject);
+				GameObject line = GameObject.Instantiate(hline);
                 line.transform.localScale = 
                     new Vector3(0.505f * Mathf.Abs(v2.x - v1.x) / line.GetComponent<Renderer>().bounds.size.x, 
                                 line.transform.localScale.y);
@@ -1470,7 +1467,6 @@ public class GameController : MonoBehaviour
         }
 
         int spriteIndex = 0;
-        Vector3 size = lsObjects[0].GetComponent<Renderer>().bounds.size;
 		while (points.Count > 0)
 		{
 			int index = Random.Range(0, points.Count);

@@ -17,9 +17,8 @@ public class MenuController : MonoBehaviour
 
     public void OnStartClick()
     {
-        string level = "CandyLevel1";
         // Falls back to CandyLevel1 when no level has been saved yet.
-        level = PlayerPrefs.GetString("CURRENT_LEVEL", "CandyLevel1");
+        string level = PlayerPrefs.GetString("CURRENT_LEVEL", "CandyLevel1");
         Application.LoadLevel(level);
     }
 
